@@ -89,7 +89,8 @@ namespace net.sf.loconetovertcp.lnmsgtest {
             if (!canSend) return;
             setErrorMessage("");
             try {
-                client.send(bytesToSend(parse(message)));
+                String badToken;
+                client.send(bytesToSend(parse(message, out badToken)));
             } catch (IOException e) {
                 setErrorMessage("Sending failed: " + e.Message);
             } catch (InvalidOperationException e) {
@@ -101,9 +102,10 @@ namespace net.sf.loconetovertcp.lnmsgtest {
             String newCheckSum = "";
             bool newCanSend = false;
             String newErrorMessage = "";
-            byte[] typed = parse(message);
+            String badToken;
+            byte[] typed = parse(message, out badToken);
             if (typed == null) {
-                newErrorMessage = "\"" + badToken(message) + "\" is not a hex byte.";
+                newErrorMessage = "\"" + badToken + "\" is not a hex byte.";
             } else if (typed.Length > 0) {
                 newCheckSum = checkSumOf(typed, typed.Length).ToString("X2");
                 if (validate) newErrorMessage = findFault(bytesToSend(typed));
@@ -124,28 +126,21 @@ namespace net.sf.loconetovertcp.lnmsgtest {
             firePropertyChange("errorMessage", oldValue, value);
         }
 
-        private static String[] tokens(String text) {
-            return text.Split(SEPARATORS, StringSplitOptions.RemoveEmptyEntries);
-        }
-
         /// <summary>
-        /// The typed bytes, or null when a token is not a hex byte.
+        /// The typed bytes, or null with the first token that is not a hex byte.
         /// </summary>
-        private static byte[] parse(String text) {
+        private static byte[] parse(String text, out String badToken) {
             List<byte> bytes = new List<byte>();
-            foreach (String token in tokens(text)) {
-                if (!HEX_BYTE.IsMatch(token)) return null;
+            badToken = null;
+            foreach (String token in text.Split(SEPARATORS, StringSplitOptions.RemoveEmptyEntries)) {
+                if (!HEX_BYTE.IsMatch(token)) {
+                    badToken = token;
+                    return null;
+                }
                 bytes.Add(Convert.ToByte(token, 16));
             }
             return bytes.ToArray();
         } // parse
-
-        private static String badToken(String text) {
-            foreach (String token in tokens(text)) {
-                if (!HEX_BYTE.IsMatch(token)) return token;
-            }
-            return "";
-        }
 
         private byte[] bytesToSend(byte[] typed) {
             if (!addChecksum) return typed;
