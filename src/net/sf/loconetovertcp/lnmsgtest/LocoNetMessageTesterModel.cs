@@ -91,9 +91,7 @@ namespace net.sf.loconetovertcp.lnmsgtest {
             try {
                 String badToken;
                 client.send(bytesToSend(parse(message, out badToken)));
-            } catch (IOException e) {
-                setErrorMessage("Sending failed: " + e.Message);
-            } catch (InvalidOperationException e) {
+            } catch (Exception e) when (e is IOException || e is InvalidOperationException) {
                 setErrorMessage("Sending failed: " + e.Message);
             }
         } // send
