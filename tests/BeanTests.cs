@@ -51,7 +51,9 @@ namespace net.sf.loconetovertcp.tests {
             bean.Fire("a", new[] { 1, 2 }, new[] { 1, 3 });
             bean.Fire("a", new[] { 1, 2 }, new[] { 1, 2, 3 });
             bean.Fire("a", null, new[] { 1 });
-            Assert.Equal(3, bean.Events.Count);
+            bean.Fire("a", new object[] { null }, new object[] { null });
+            bean.Fire("a", new object[] { null }, new object[] { 1 });
+            Assert.Equal(4, bean.Events.Count);
             Assert.Equal(new[] { 1, 3 }, bean.Events[0].NewValue);
         }
 

@@ -44,14 +44,13 @@ namespace de.gardeto.csbeans {
 
         /// <summary>
         /// Arrays of the same length whose elements are all Equal raise no event. A different
-        /// length or a null array always raises one. A null element in oldValue makes the Equals
-        /// call throw.
+        /// length or a null array always raises one. Null elements equal only null elements.
         /// </summary>
         protected void firePropertyChange(String propertyName, Array oldValue, Array newValue) {
             if (oldValue != null && newValue != null && oldValue.Length == newValue.Length) {
                 bool equal = true;
                 for (int i = 0; i < oldValue.Length; i++) {
-                    if (!oldValue.GetValue(i).Equals(newValue.GetValue(i))) {
+                    if (!Object.Equals(oldValue.GetValue(i), newValue.GetValue(i))) {
                         equal = false;
                         break;
                     }
