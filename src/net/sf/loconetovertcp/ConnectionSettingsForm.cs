@@ -359,7 +359,7 @@ namespace net.sf.loconetovertcp
       // here, because then help is triggered twice. Once by F1 key,
       // which is most likely inside a new help window that has focus.
       // Again by this_HelpRequested) on the current help window.
-      if ((object)this.Owner is IHelpForm)
+      if (this.Owner is IHelpForm)
       {
         IHelpForm owner = (IHelpForm)this.Owner;
         owner.doHelp(this, topic);

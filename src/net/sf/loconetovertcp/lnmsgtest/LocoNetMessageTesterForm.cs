@@ -182,7 +182,7 @@ namespace net.sf.loconetovertcp.lnmsgtest {
             dlg.ConnectionString = cs;
             dlg.Connected = con;
             dlg.ShowDialog();
-        } // doAboutBoxFom
+        } // doAboutBoxForm
 
         private void model_PropertyChange(object source, PropertyChangeEventArgs e) {
             switch (e.PropertyName) {

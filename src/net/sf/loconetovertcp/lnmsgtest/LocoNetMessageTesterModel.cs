@@ -89,8 +89,7 @@ namespace net.sf.loconetovertcp.lnmsgtest {
             if (!canSend) return;
             setErrorMessage("");
             try {
-                String badToken;
-                client.send(bytesToSend(parse(message, out badToken)));
+                client.send(bytesToSend(parse(message, out _)));
             } catch (Exception e) when (e is IOException || e is InvalidOperationException) {
                 setErrorMessage("Sending failed: " + e.Message);
             }
